@@ -1848,6 +1848,7 @@ namespace HotelSources
         /// <returns>Serialized Supplier Response as string</returns>
         private bool GetSupplierRS(string pRequest, string HotelActionURL, ref string pSearchRS)
         {
+            HotelActionURL = HotelActionURL.Replace("https://api.hotelbeds.com", ConfigurationManager.AppSettings["HotelbedsApiUrl"] ?? "https://api.hotelbeds.com");
             HttpWebRequest HttpWReq = (HttpWebRequest)WebRequest.Create(HotelActionURL);
             HttpWReq.Headers.Add("Accept-Encoding", "gzip, deflate");
 
