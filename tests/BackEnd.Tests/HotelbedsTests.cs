@@ -127,6 +127,8 @@ namespace BackEnd.Tests
             CheckRatesRS checkRates = Common.Deserialize<CheckRatesRS>(hotelbeds.CheckRates(CheckRatesRequest(request, roomOnly.RoomTypeCode)));
 
             Assert.Equal(("Success", 640m), (checkRates.Status, Decimal.Parse(checkRates.TotalAmount)));
+            CancelPenaltyType penalty = Assert.Single(checkRates.CancelPolicies.CancelPenalties);
+            Assert.Equal((request.Request.StayDateRange.Start.AddDays(-8), request.Request.StayDateRange.Start), (penalty.Start, penalty.End));
         }
 
         [Fact]

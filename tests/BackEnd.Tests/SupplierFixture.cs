@@ -89,6 +89,7 @@ namespace BackEnd.Tests
         public void Dispose()
         {
             supplier.StopAsync().Wait();
+            Directory.Delete(AuditPath, true);
         }
     }
 }
