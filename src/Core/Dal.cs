@@ -16,8 +16,7 @@ namespace Core
         /// </summary>
         public enum CommandType
         {
-            Text,
-            StoredProcedure
+            Text
         }
 
         /// <summary>
@@ -31,7 +30,7 @@ namespace Core
                 using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["HotelBookingEngine"]?.ConnectionString))
                 using (SqlCommand command = new SqlCommand(commandText, connection))
                 {
-                    command.CommandType = commandType == CommandType.StoredProcedure ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
+                    command.CommandType = System.Data.CommandType.Text;
                     command.Parameters.AddRange(parameters.ToArray());
                     DataSet dataSet = new DataSet();
                     new SqlDataAdapter(command).Fill(dataSet);
