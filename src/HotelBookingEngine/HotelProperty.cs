@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.Linq;
 
 namespace HotelBookingEngine
 {
@@ -26,7 +27,7 @@ namespace HotelBookingEngine
                 info.StarRating = row["StarRating"].ToString();
                 info.Latitude = row["Latitude"].ToString();
                 info.Longitude = row["Longitude"].ToString();
-                if (!String.IsNullOrEmpty(info.StarRating) && (response.Filter.HotelRating == null || !response.Filter.HotelRating.Contains(info.StarRating)))
+                if (!String.IsNullOrEmpty(info.StarRating) && (response.Filter.HotelRating == null || !response.Filter.HotelRating.Split(',').Contains(info.StarRating)))
                     response.Filter.HotelRating += (!String.IsNullOrEmpty(response.Filter.HotelRating) ? "," : "") + info.StarRating;
             }
             info.HotelCode = (row != null ? row["GTHotelId"].ToString() : String.Empty) + "|" + info.HotelCode;

@@ -53,7 +53,7 @@ namespace HotelbedsApi
 
         #region Calls
         /// <summary>
-        /// availabilityRQ: a rate for every requested hotel, occupancy, room that fits it and board
+        /// availabilityRQ: a rate for every requested hotel (of the requested destination, when one is given), occupancy, room that fits it and board
         /// </summary>
         private static string Availability(XElement request)
         {
@@ -61,9 +61,10 @@ namespace HotelbedsApi
             DateTime checkIn = DateTime.Parse(stay.Attribute("checkIn").Value, CultureInfo.InvariantCulture);
             DateTime checkOut = DateTime.Parse(stay.Attribute("checkOut").Value, CultureInfo.InvariantCulture);
             XElement hotels = new XElement("hotels");
+            string[] destinations = Named(request, "destination").Select(d => (string)d.Attribute("code")).ToArray();
             foreach (string code in Named(request, "hotel").Select(h => h.Value.Trim()))
             {
-                XElement hotel = Inventory.Elements("hotel").FirstOrDefault(h => (string)h.Attribute("code") == code);
+                XElement hotel = Inventory.Elements("hotel").FirstOrDefault(h => (string)h.Attribute("code") == code && (destinations.Length == 0 || destinations.Contains((string)h.Attribute("destinationCode"))));
                 if (hotel == null)
                     continue;
                 XElement rooms = new XElement("rooms");
@@ -107,7 +108,7 @@ namespace HotelbedsApi
                 new XAttribute("reference", reference),
                 new XAttribute("clientReference", Named(request, "clientReference").Select(c => c.Value).FirstOrDefault() ?? String.Empty),
                 new XAttribute("status", "CONFIRMED"),
-                new XAttribute("currency", (string)Inventory.Attribute("currency")),
+                new XAttribute("currency", (string)hotel.Attribute("currency")),
                 new XAttribute("totalNet", Amount(hotel.Descendants("rate").Sum(r => Decimal.Parse((string)r.Attribute("net"), CultureInfo.InvariantCulture)))),
                 new XElement("holder", new XAttribute("name", (string)holder.Attribute("name")), new XAttribute("surname", (string)holder.Attribute("surname"))),
                 hotel);
@@ -158,10 +159,7 @@ namespace HotelbedsApi
 
         private static XElement HotelOf(XElement hotel, XElement rooms)
         {
-            return new XElement("hotel",
-                hotel.Attributes(),
-                new XAttribute("currency", (string)Inventory.Attribute("currency")),
-                rooms);
+            return new XElement("hotel", hotel.Attributes(), rooms);
         }
 
         /// <summary>

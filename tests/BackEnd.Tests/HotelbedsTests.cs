@@ -46,22 +46,38 @@ namespace BackEnd.Tests
             BasicPropertyInfoType sol = Hotel(response, "501|1001").BasicPropertyInfo, playa = Hotel(response, "502|1002").BasicPropertyInfo;
             Assert.Equal(2, response.HotelStays.Count);
             Assert.Equal(640m, Hotel(response, "501|1001").TotalAmount); // 80 a night x 4 nights x 2 rooms
-            Assert.Equal(("HOTEL SOL PALMA", "4", "ROOM ONLY", "Early booking"), (sol.HotelName, sol.StarRating, sol.Meals, sol.Offer));
+            Assert.Equal(("HOTEL SOL PALMA", "3.5", "ROOM ONLY", "Early booking"), (sol.HotelName, sol.StarRating, sol.Meals, sol.Offer));
             Assert.Equal("Free CXL until " + request.Request.StayDateRange.Start.AddDays(-8).ToString("dd/MM/yyyy"), sol.CnxPolicy);
             Assert.Equal(600m, Hotel(response, "502|1002").TotalAmount);
             Assert.Equal(("Playa Mar", "3", "BED AND BREAKFAST", "Non Refundable"), (playa.HotelName, playa.StarRating, playa.Meals, playa.CnxPolicy));
             Assert.Equal(new[] { "BED AND BREAKFAST", "ROOM ONLY" }, response.Filter.Meals.Split(',').OrderBy(m => m));
+            Assert.Equal("3.5,3", response.Filter.HotelRating);
+        }
+
+        [Fact]
+        public void Search_SeveralCityCodes_AsksEachCityForItsOwnHotels()
+        {
+            HotelSearchRQ request = SupplierFixture.SearchRequest(SupplierFixture.Secret, "EUR", TwoRooms);
+            request.Request.HotelCity.HotelBedsCode = "PMI,IBZ";
+            HotelSearchRS response = SupplierFixture.NewResponse();
+
+            new Hotelbeds().Search(request, ref response);
+
+            Assert.Equal(new[] { "501|1001", "502|1002" }, response.HotelStays.Select(h => h.BasicPropertyInfo.HotelCode).OrderBy(c => c));
         }
 
         [Fact]
         public void Search_InRequestedCurrency_ConvertsThroughTheFactor()
         {
+            HotelSearchRQ request = SupplierFixture.SearchRequest(SupplierFixture.Secret, "GBP", TwoRooms);
+            request.Request.HotelCity.HotelBedsHC = "1001,1002,1003";
             HotelSearchRS response = SupplierFixture.NewResponse();
 
-            new Hotelbeds().Search(SupplierFixture.SearchRequest(SupplierFixture.Secret, "GBP", TwoRooms), ref response);
+            new Hotelbeds().Search(request, ref response);
 
             Assert.Equal(544m, Hotel(response, "501|1001").TotalAmount);
             Assert.Equal(510m, Hotel(response, "502|1002").TotalAmount);
+            Assert.Equal(880m, Hotel(response, "|1003").TotalAmount); // in GBP already: (100 + 120) a night x 4 nights
         }
 
         [Fact]
@@ -119,6 +135,22 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void SearchAndPrice_LaterRoomWithTheEarlierDeadline_GiveTheEarliestAsFreeCancellation()
+        {
+            HotelSearchRQ request = SupplierFixture.SearchRequest(SupplierFixture.Secret, "GBP", TwoRooms);
+            request.Request.HotelCity.HotelBedsHC = "1003";
+            Hotelbeds hotelbeds = new Hotelbeds();
+            HotelSearchRS response = SupplierFixture.NewResponse();
+
+            hotelbeds.Search(request, ref response);
+            HotelRoomRS rooms = Common.Deserialize<HotelRoomRS>(hotelbeds.Price(request, "|1003"));
+
+            string freeUntil = "Free CXL until " + request.Request.StayDateRange.Start.AddDays(-11).ToString("dd/MM/yyyy"); // the junior suite's 10 days, less PrePaymentDeadline
+            Assert.Equal(freeUntil, Hotel(response, "|1003").BasicPropertyInfo.CnxPolicy);
+            Assert.Equal(freeUntil, rooms.RoomTypes.Single(r => r.RoomType == "DOUBLE SUPERIOR, JUNIOR SUITE").CnxPolicy);
+        }
+
+        [Fact]
         public void CheckRates_RechecksTheChosenCombination()
         {
             (Hotelbeds hotelbeds, HotelSearchRQ request, HotelRoomRS rooms) = Priced();
@@ -132,6 +164,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void CheckRates_CombinationOfAnotherPricedHotel_Fails()
+        {
+            (Hotelbeds hotelbeds, HotelSearchRQ request, HotelRoomRS rooms) = Priced();
+            string roomTypeCode = rooms.RoomTypes.Single(r => r.BoardBasis == "2 x ROOM ONLY").RoomTypeCode;
+            hotelbeds.Price(request, "502|1002");
+
+            CheckRatesRS checkRates = Common.Deserialize<CheckRatesRS>(hotelbeds.CheckRates(CheckRatesRequest(request, roomTypeCode)));
+
+            Assert.Equal(("Fail", null), (checkRates.Status, checkRates.TotalAmount));
+        }
+
+        [Fact]
         public void Book_BooksTheCombinationWithTheSupplier()
         {
             HotelBookRS booking = Booked().booking;
@@ -139,6 +183,20 @@ namespace BackEnd.Tests
             Assert.Equal("Success", booking.Status);
             Assert.StartsWith("1-", booking.SupplierRef);
             Assert.Contains("Free cancellation until", booking.ImportantInfo);
+            CancelPenaltyType penalty = Assert.Single(booking.CancelPolicies.CancelPenalties); // the two rooms' penalties merged
+            Assert.Equal((160m, DateTime.Today.AddDays(22), DateTime.Today.AddDays(29)), (penalty.AmountPercent.Amount, penalty.Start, penalty.End));
+        }
+
+        [Fact]
+        public void Book_NamesAndRemarksWithMarkupCharacters_AreBooked()
+        {
+            HotelBookRS booking = Booked(book =>
+            {
+                book.Rooms[0].Adults[0].LastName = "O'Neil";
+                book.Remarks = "Late arrival & a cot <2 years>";
+            }).booking;
+
+            Assert.Equal("Success", booking?.Status);
         }
 
         [Fact]
@@ -191,14 +249,14 @@ namespace BackEnd.Tests
         }
 
         /// <summary>
-        /// Search, Price, CheckRates, then Book the cheapest combination of hotel 1001
+        /// Search, Price, CheckRates, then Book the cheapest combination of hotel 1001, the booking request first changed by change
         /// </summary>
-        private static (Hotelbeds hotelbeds, HotelBookRS booking, string response) Booked()
+        private static (Hotelbeds hotelbeds, HotelBookRS booking, string response) Booked(Action<HotelBookRQ> change = null)
         {
             (Hotelbeds hotelbeds, HotelSearchRQ request, HotelRoomRS rooms) = Priced();
             CheckRatesRQ checkRates = CheckRatesRequest(request, rooms.RoomTypes.Single(r => r.BoardBasis == "2 x ROOM ONLY").RoomTypeCode);
             hotelbeds.CheckRates(checkRates);
-            string response = hotelbeds.Book(new HotelBookRQ
+            HotelBookRQ book = new HotelBookRQ
             {
                 TraceId = request.TraceId,
                 FileBookingId = "FB100",
@@ -209,7 +267,9 @@ namespace BackEnd.Tests
                 StayDateRange = request.Request.StayDateRange,
                 Accommodation = checkRates.Accommodation,
                 Rooms = checkRates.Rooms
-            });
+            };
+            change?.Invoke(book);
+            string response = hotelbeds.Book(book);
             return (hotelbeds, response == String.Empty ? null : Common.Deserialize<HotelBookRS>(response), response);
         }
 

@@ -9,6 +9,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Security;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -20,8 +21,8 @@ namespace HotelSources
     public class Hotelbeds : IHotel
     {
         #region Variables
-        public static String _userName = string.Empty;
-        public static String _password = string.Empty;
+        public String _userName = string.Empty;
+        public String _password = string.Empty;
         public static string HotelActionURL = "https://api.hotelbeds.com/hotel-api/1.0/hotels";
         public static string HotelContentApiActionURL = "https://api.hotelbeds.com/hotel-content-api/1.0/hotels/";
         public static string imagepath = "http://photos.hotelbeds.com/giata/original/";
@@ -305,6 +306,8 @@ namespace HotelSources
                 requestBuilder.Append("</occupancy>");
             }
             requestBuilder.Append("</occupancies>");
+            if (!string.IsNullOrEmpty(CityCode))
+                requestBuilder.Append("<destination code='" + CityCode + "'/>");
             if (!string.IsNullOrEmpty(pSearchRequest.HotelCity.HotelBedsHC))
             {
                 requestBuilder.Append("<hotels>");
@@ -393,6 +396,7 @@ namespace HotelSources
                     foreach (XmlNode hotel in Hotel_doc.SelectNodes("//availabilityRS/hotels/hotel"))
                     {
                         #region Hotel Generation
+                        ConversionRate = 1;
                         if (_searchRequest.GeneralInfo.RequestedCurrency.ToUpper() != hotel.Attributes["currency"].InnerText.ToUpper())
                             ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == hotel.Attributes["currency"].InnerText.ToUpper()).FirstOrDefault().CurrentConversionFactor;
 
@@ -414,7 +418,7 @@ namespace HotelSources
                         if (attrNode != null && String.IsNullOrEmpty(htlstay.BasicPropertyInfo.StarRating))
                         {
                             htlstay.BasicPropertyInfo.StarRating = HotelProperty.GetStarRating(attrNode.InnerText.Replace("SUPERIOR", "").Replace("*", "").Replace("STARS", "").Replace("STAR", "").Replace("KEYS", "").Replace("KEY", "").Replace("  AND A HALF", ".5").Replace("LUXURY", "").Replace("APARTHOTEL", "").Trim());
-                            if (response.Filter.HotelRating == null || !response.Filter.HotelRating.Contains(htlstay.BasicPropertyInfo.StarRating))
+                            if (response.Filter.HotelRating == null || !response.Filter.HotelRating.Split(',').Contains(htlstay.BasicPropertyInfo.StarRating))
                                 response.Filter.HotelRating += (!String.IsNullOrEmpty(response.Filter.HotelRating) ? "," : "") + htlstay.BasicPropertyInfo.StarRating;
                         }
                         attrNode = hotel.Attributes["latitude"];
@@ -651,7 +655,7 @@ namespace HotelSources
                                 }
                                 else
                                 {
-                                    List<DateTime> CancellationDeadLine = cancelpolicylist.Select(o => o.Start).Distinct().ToList();
+                                    List<DateTime> CancellationDeadLine = cancelpolicylist.OrderBy(i => i.Start).Select(o => o.Start).Distinct().ToList();
                                     htlstay.BasicPropertyInfo.CnxPolicy = "Free CXL until " + CancellationDeadLine[0].ToString("dd/MM/yyyy");
                                 }
                                 response.HotelStays.Add(htlstay);
@@ -716,6 +720,7 @@ namespace HotelSources
                     {
                         if (hotel.Attributes["code"].InnerText == hotelData[1])
                         {
+                            ConversionRate = 1;
                             if (_searchRequest.GeneralInfo.RequestedCurrency.ToUpper() != hotel.Attributes["currency"].InnerText.ToUpper())
                                 ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == hotel.Attributes["currency"].InnerText.ToUpper()).FirstOrDefault().CurrentConversionFactor;
 
@@ -1168,7 +1173,7 @@ namespace HotelSources
                     }
                     else
                     {
-                        List<DateTime> CancellationDeadLine = cancelpolicylist.Select(o => o.Start).Distinct().ToList();
+                        List<DateTime> CancellationDeadLine = cancelpolicylist.OrderBy(i => i.Start).Select(o => o.Start).Distinct().ToList();
                         policyFrom = CancellationDeadLine[0];
                         policyFrom = policyFrom.AddDays(_searchRequest.Agent.PrePaymentDeadline);
                         roomtype.CnxPolicy = "Free CXL until " + CancellationDeadLine[0].ToString("dd/MM/yyyy");
@@ -1357,7 +1362,8 @@ namespace HotelSources
             {
                 SerializeDeserialize<CheckRateRS> serialize = new SerializeDeserialize<CheckRateRS>();
                 CheckRateRS Result = serialize.DeserializeData(PreBookingRS);
-                if (CheckRatesRequest.GeneralInfo.RequestedCurrency.ToUpper() != Result.Hotel.Currency.ToUpper())
+                ConversionRate = 1;
+                if (Result?.Hotel != null && CheckRatesRequest.GeneralInfo.RequestedCurrency.ToUpper() != Result.Hotel.Currency.ToUpper())
                     ConversionRate = CheckRatesRequest.CurrencyConversion.Where(x => x.FromCurrency == Result.Hotel.Currency.ToUpper()).FirstOrDefault().CurrentConversionFactor;
                 var preBook = new CheckRatesRS();
                 preBook.TraceId = traceid;
@@ -1368,7 +1374,7 @@ namespace HotelSources
                 RoomsType rm = new RoomsType();
                 decimal totalOfferPricePerR = 0;
                 CancelPenaltiesType penalty = new CancelPenaltiesType();
-                if (Result != null)
+                if (Result?.Hotel != null)
                 {
                     #region Validate PreBooked Room
                     try
@@ -1439,7 +1445,7 @@ namespace HotelSources
                             }
                         }
 
-                        preBook.Status = "Success";
+                        preBook.Status = String.IsNullOrEmpty(preBook.TotalAmount) ? "Fail" : "Success";
                         Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.HotelBeds.ToString(), Common.Serialize<HotelRoomRS>(getHotelRoom).Replace("<?xml version=\"1.0\" encoding=\"utf-16\"?>", ""), "");
                     }
                     catch (Exception ex)
@@ -1521,10 +1527,10 @@ namespace HotelSources
         {
             StringBuilder BookRQ = new StringBuilder();
             BookRQ.Append("<bookingRQ xmlns='http://www.hotelbeds.com/schemas/messages' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'>");
-            BookRQ.Append("<holder name='" + BookRequest.Rooms[0].Adults[0].FirstName + "' surname='" + BookRequest.Rooms[0].Adults[0].LastName + "'/>");
+            BookRQ.Append("<holder name='" + SecurityElement.Escape(BookRequest.Rooms[0].Adults[0].FirstName) + "' surname='" + SecurityElement.Escape(BookRequest.Rooms[0].Adults[0].LastName) + "'/>");
             BookRQ.Append("<clientReference>" + BookRequest.FileBookingId.Split(',')[0] + "</clientReference>");
             if (BookRequest.Remarks != "")
-                BookRQ.Append("<remark>"+ BookRequest.Remarks +"</remark>");
+                BookRQ.Append("<remark>"+ SecurityElement.Escape(BookRequest.Remarks) +"</remark>");
             #region Rooms
             BookRQ.Append("<rooms>");
             if (BookRequest.Rooms.Count() > 0)
@@ -1561,13 +1567,13 @@ namespace HotelSources
                             int roomnumber = Convert.ToInt16(ratekey[i].Split('^')[j]);
                             for (int h = 0; h <= BookRequest.Rooms[roomnumber].Adults.Length - 1; h++)
                             {
-                                BookRQ.Append("<pax roomId='" + roomid.ToString() + "' type='AD' name='" + BookRequest.Rooms[roomnumber].Adults[h].FirstName + "' surname='" + BookRequest.Rooms[roomnumber].Adults[h].LastName + "'/>");
+                                BookRQ.Append("<pax roomId='" + roomid.ToString() + "' type='AD' name='" + SecurityElement.Escape(BookRequest.Rooms[roomnumber].Adults[h].FirstName) + "' surname='" + SecurityElement.Escape(BookRequest.Rooms[roomnumber].Adults[h].LastName) + "'/>");
                             }
                             if (BookRequest.Rooms[roomnumber].Childs != null && BookRequest.Rooms[roomnumber].Childs.Length != 0)
                             {
                                 for (int h = 0; h <= BookRequest.Rooms[roomnumber].Childs.Length - 1; h++)
                                 {
-                                    BookRQ.Append("<pax roomId='" + roomid.ToString() + "' type='CH' name='" + BookRequest.Rooms[roomnumber].Childs[h].FirstName + "' surname='" + BookRequest.Rooms[roomnumber].Childs[h].LastName + "'/>");
+                                    BookRQ.Append("<pax roomId='" + roomid.ToString() + "' type='CH' name='" + SecurityElement.Escape(BookRequest.Rooms[roomnumber].Childs[h].FirstName) + "' surname='" + SecurityElement.Escape(BookRequest.Rooms[roomnumber].Childs[h].LastName) + "'/>");
                                 }
                             }
                             roomid++;
@@ -1606,6 +1612,7 @@ namespace HotelSources
                 {
                     try
                     {
+                        ConversionRate = 1;
                         if (BookingRQ.GeneralInfo.RequestedCurrency.ToUpper() != tempNode.Attributes["currency"].Value.ToUpper())
                             ConversionRate = BookingRQ.CurrencyConversion.Where(x => x.FromCurrency == tempNode.Attributes["currency"].Value.ToUpper()).FirstOrDefault().CurrentConversionFactor;
                         bookingResponse.SupplierRef = tempNode.Attributes["reference"].Value;
@@ -1719,7 +1726,7 @@ namespace HotelSources
                             }
                             else
                                 CancelPolicy.getDefaultCancelPolicy(ref cancelpolicy, _searchRequest.Request.StayDateRange.End);
-                            bookingResponse.CancelPolicies = penalty;
+                            bookingResponse.CancelPolicies = cancelpolicy;
                             #endregion
                             
                         }
@@ -1912,7 +1919,8 @@ namespace HotelSources
                     return false;
                 }
                 Stream streamResponse = myResponse.GetResponseStream();
-                pSearchRS = new StreamReader(streamResponse).ReadToEnd();
+                using (StreamReader errorReader = new StreamReader(streamResponse))
+                    pSearchRS = errorReader.ReadToEnd();
                 pSearchRS = Audit.SerializeError(pSearchRS,traceid);
                 return false;
             }
@@ -2032,9 +2040,9 @@ namespace HotelSources
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Audit.Add(traceid, Core.EventType.SearchHotel.ToString(), "error while getting city hotel codes: Exception - " + ex.Message, ex.ToString(), "HotelBeds", false, string.Empty, String.Empty, 0, 0);
             }
             return _hbCityHotelCodes;
         }
