@@ -296,7 +296,7 @@ namespace HotelSources
                 {
                     requestBuilder.Append("\t<paxes>");
 
-                    for (Int32 i = 0; i <= Convert.ToInt32(totalAdult.Age.Split(',').Length) - 1; i++)
+                    for (Int32 i = 0; i <= totalAdult.Age.Split(',').Length - 1; i++)
                     {
                         requestBuilder.Append("<pax type='CH' age='" + totalAdult.Age.Split(',')[i] + "'/>");
                     }
@@ -409,7 +409,7 @@ namespace HotelSources
 
                         HotelProperty.GetCommonHotelInfo_V1(htByHotelSupplierCode, ref response, ref htlstay, SupplierColumn);
 
-                        htlstay.BasicPropertyInfo.HotelCode += !String.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType.ToString() : "";
+                        htlstay.BasicPropertyInfo.HotelCode += !String.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType : "";
 
                         XmlNode attrNode = hotel.Attributes["name"];
                         if (attrNode != null && String.IsNullOrEmpty(htlstay.BasicPropertyInfo.HotelName))
@@ -592,7 +592,7 @@ namespace HotelSources
                                             #region commonCancelCode
                                             CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                                             commonCancelPolicy.Amount = Math.Round(Convert.ToDecimal(policy.Amount.Replace(",", ".")) * ConversionRate, 2);
-                                            commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
+                                            commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start;
                                             commonCancelPolicy.Start = Convert.ToDateTime(policy.From).AddDays(-_searchRequest.Agent.PrePaymentDeadline) >= DateTime.Now.Date ? Convert.ToDateTime(policy.From).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now.Date;
                                             commonCancelPolicy.Room = rooms.ToString();
                                             cancelpolicylist.Add(commonCancelPolicy);
@@ -610,7 +610,7 @@ namespace HotelSources
                                                 penalty.AmountPercent.Amount = totalOfferPricePerR;
                                             }
                                             DateTime policyFromDate = Convert.ToDateTime(policy.From);
-                                            DateTime searchStartDate = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
+                                            DateTime searchStartDate = _searchRequest.Request.StayDateRange.Start;
                                             CancelPolicy.getCancelPolicyDeadLine(ref penalty, _searchRequest.Agent, policyFromDate, (searchStartDate < policyFromDate ? policyFromDate : searchStartDate), traceid, "HotelBeds", ref lstPenalties);
                                             cancelPolicy.CancelPenalties = lstPenalties.ToArray();
                                         }
@@ -619,8 +619,8 @@ namespace HotelSources
                                     {
                                         CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                                         commonCancelPolicy.Amount = Math.Round(((val.Net != null ? Convert.ToDecimal(val.Net) : Convert.ToDecimal(val.SellingRate)) / Convert.ToInt16(val.Rooms)) * ConversionRate, 2);
-                                        commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                                        commonCancelPolicy.Start = Convert.ToDateTime(DateTime.Now);
+                                        commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start;
+                                        commonCancelPolicy.Start = DateTime.Now;
                                         commonCancelPolicy.Room = rooms.ToString();
                                         cancelpolicylist.Add(commonCancelPolicy);
                                         CancelPolicy.getDefaultCancelPolicy(ref cancelPolicy, _searchRequest.Request.StayDateRange.End);
@@ -852,7 +852,7 @@ namespace HotelSources
                 {
                     foreach (XmlNode hotel in hotels.SelectNodes("//hotel"))
                     {
-                        if (hotel.Attributes["code"].InnerText == pSearchRequest.Request.HotelCity.HotelBedsHC.ToString().TrimStart(',').TrimEnd(','))
+                        if (hotel.Attributes["code"].InnerText == pSearchRequest.Request.HotelCity.HotelBedsHC.TrimStart(',').TrimEnd(','))
                         {
                             listRoomType = new List<RoomsType>();
                             RoomStayCandidatesType[] Rooms = _searchRequest.Request.Rooms;
@@ -1052,7 +1052,7 @@ namespace HotelSources
                                 #region commonCancelCode
                                 CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                                 commonCancelPolicy.Amount = Math.Round(Convert.ToDecimal(policy.Amount.Replace(",", ".")) / Convert.ToInt16(val.Rooms) * ConversionRate, 2);
-                                commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                 commonCancelPolicy.Start = Convert.ToDateTime(policy.From).AddDays(-_searchRequest.Agent.PrePaymentDeadline).Date >= DateTime.Now.Date ? Convert.ToDateTime(policy.From).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now.Date;
                                 commonCancelPolicy.Room = rooms.ToString();
                                 cancelpolicylist.Add(commonCancelPolicy);
@@ -1070,7 +1070,7 @@ namespace HotelSources
                                     countCanelation++;
                                 }
                                 DateTime policyFromDate = Convert.ToDateTime(policy.From);
-                                DateTime searchStartDate = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
+                                DateTime searchStartDate = _searchRequest.Request.StayDateRange.Start;
                                 CancelPolicy.getCancelPolicyDeadLine(ref penalty, _searchRequest.Agent, policyFromDate, (searchStartDate < policyFromDate ? policyFromDate : searchStartDate), traceid, "HotelBeds", ref lstPenalties);
                                 cancelPolicy.CancelPenalties = lstPenalties.ToArray();
                             }
@@ -1080,8 +1080,8 @@ namespace HotelSources
                         {
                             CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                             commonCancelPolicy.Amount = Math.Round(((val.Net != null ? Convert.ToDecimal(val.Net) : Convert.ToDecimal(val.SellingRate)) / Convert.ToInt16(val.Rooms)) * ConversionRate, 2);
-                            commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                            commonCancelPolicy.Start = Convert.ToDateTime(DateTime.Now);
+                            commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start;
+                            commonCancelPolicy.Start = DateTime.Now;
                             commonCancelPolicy.Room = rooms.ToString();
                             cancelpolicylist.Add(commonCancelPolicy);
                             CancelPolicy.getDefaultCancelPolicy(ref cancelPolicy, _searchRequest.Request.StayDateRange.End);
@@ -1125,15 +1125,15 @@ namespace HotelSources
                             amountPer.Amount = 0;
                             amountPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                             penalty.AmountPercent = amountPer;
-                            penalty.Start = Convert.ToDateTime(DateTime.Now.Date).Date;
-                            penalty.End = Convert.ToDateTime(CancellationDeadLine[0].Date).Date.AddDays(-1);
+                            penalty.Start = DateTime.Now.Date;
+                            penalty.End = CancellationDeadLine[0].Date.AddDays(-1);
                             policylist.Add(penalty);
                         }
                     }
                     DateList = DateList.Distinct().ToList();
                     for (int i = 0; i < DateList.Count(); i++)
                     {
-                        List<CommonCancelPolicy> pollist = cancelpolicylist.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
+                        List<CommonCancelPolicy> pollist = cancelpolicylist.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
                         if (Rooms.Length == pollist.Count())
                         {
                             CancelPenaltyType penalty = new CancelPenaltyType();
@@ -1141,8 +1141,8 @@ namespace HotelSources
                             amountPer.Amount = pollist.Sum(o => o.Amount);
                             amountPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                             penalty.AmountPercent = amountPer;
-                            penalty.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                            penalty.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                            penalty.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                            penalty.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                             policylist.Add(penalty);
                         }
                     }
@@ -1158,8 +1158,8 @@ namespace HotelSources
                             amountPer.Amount = policylist[0].AmountPercent.Amount;
                             amountPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                             penalty.AmountPercent = amountPer;
-                            penalty.Start = Convert.ToDateTime(DateTime.Now.Date).Date;
-                            penalty.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                            penalty.Start = DateTime.Now.Date;
+                            penalty.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                             policylist.Clear();
                             policylist.Add(penalty);
                         }
@@ -1245,7 +1245,7 @@ namespace HotelSources
                     penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FlatValue;
                     penalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(policy.Attributes["amount"].InnerText.Replace(",", ".")) * ConversionRate, 2);
                     DateTime policyFromDate = Convert.ToDateTime(policy.Attributes["from"].InnerText);
-                    DateTime searchStartDate = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
+                    DateTime searchStartDate = _searchRequest.Request.StayDateRange.Start;
                     CancelPolicy.getCancelPolicyDeadLine(ref penalty, _searchRequest.Agent, policyFromDate, (searchStartDate < policyFromDate ? policyFromDate : searchStartDate), traceid, "HotelBeds", ref lstPenalties);
                 }
                 cancelPolicy.CancelPenalties = lstPenalties.ToArray();
@@ -1401,7 +1401,7 @@ namespace HotelSources
                                                 #region commonCancelCode
                                                 CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                                                 commonCancelPolicy.Amount = Math.Round(Convert.ToDecimal(policy.Amount.Replace(",", ".")) / Convert.ToInt16(rate.Rooms) * ConversionRate, 2);
-                                                commonCancelPolicy.End = Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-CheckRatesRequest.Agent.PrePaymentDeadline);
+                                                commonCancelPolicy.End = CheckRatesRequest.StayDateRange.Start.AddDays(-CheckRatesRequest.Agent.PrePaymentDeadline);
                                                 commonCancelPolicy.Start = Convert.ToDateTime(policy.From).AddDays(-CheckRatesRequest.Agent.PrePaymentDeadline).Date >= DateTime.Now.Date ? Convert.ToDateTime(policy.From).AddDays(-CheckRatesRequest.Agent.PrePaymentDeadline) : DateTime.Now.Date;
                                                 commonCancelPolicy.Room = roomnumber.ToString();
                                                 cancelpolicylist.Add(commonCancelPolicy);
@@ -1419,7 +1419,7 @@ namespace HotelSources
                                                     countCanelation++;
                                                 }
                                                 DateTime policyFromDate = Convert.ToDateTime(policy.From);
-                                                DateTime searchStartDate = Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start);
+                                                DateTime searchStartDate = CheckRatesRequest.StayDateRange.Start;
                                                 CancelPolicy.getCancelPolicyDeadLine(ref penalties, CheckRatesRequest.Agent, policyFromDate, (searchStartDate < policyFromDate ? policyFromDate : searchStartDate), traceid, "HotelBeds", ref lstPenalties);
                                                 penalty.CancelPenalties = lstPenalties.ToArray();
                                             }
@@ -1429,8 +1429,8 @@ namespace HotelSources
                                         {
                                             CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                                             commonCancelPolicy.Amount = Math.Round(((rate.Net != null ? Convert.ToDecimal(rate.Net) : Convert.ToDecimal(rate.SellingRate)) / Convert.ToInt16(rate.Rooms)) * ConversionRate, 2);
-                                            commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                                            commonCancelPolicy.Start = Convert.ToDateTime(DateTime.Now);
+                                            commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start;
+                                            commonCancelPolicy.Start = DateTime.Now;
                                             commonCancelPolicy.Room = roomnumber.ToString();
                                             cancelpolicylist.Add(commonCancelPolicy);
                                             CancelPolicy.getDefaultCancelPolicy(ref penalty, _searchRequest.Request.StayDateRange.End);
@@ -1637,7 +1637,7 @@ namespace HotelSources
                                 {
                                     CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
                                     commonCancelPolicy.Amount = Math.Round(Convert.ToDecimal(policy.Attributes["amount"].InnerText.Replace(",", ".")) * ConversionRate, 2);
-                                    commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                    commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                     commonCancelPolicy.Start = Convert.ToDateTime(policy.Attributes["from"].Value).AddDays(-_searchRequest.Agent.PrePaymentDeadline).Date >= DateTime.Now.Date ? Convert.ToDateTime(policy.Attributes["from"].Value).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now.Date;
                                     commonCancelPolicy.Room = "0";
                                     cancelpolicylist.Add(commonCancelPolicy);
@@ -1647,7 +1647,7 @@ namespace HotelSources
                                     penaltes.AmountPercent.BasisType = AmountPercentTypeBasisType.FlatValue;
                                     penaltes.AmountPercent.Amount = Math.Round(Convert.ToDecimal(policy.Attributes["amount"].InnerText.Replace(",", ".")) * ConversionRate, 2);
                                     DateTime policyFromDate = Convert.ToDateTime(policy.Attributes["from"].Value);
-                                    DateTime searchStartDate = Convert.ToDateTime(BookingRQ.StayDateRange.Start);
+                                    DateTime searchStartDate = BookingRQ.StayDateRange.Start;
                                     CancelPolicy.getCancelPolicyDeadLine(ref penaltes, BookingRQ.Agent, policyFromDate, (searchStartDate < policyFromDate ? policyFromDate : searchStartDate), traceid, "HotelBeds", ref lstPenalties);
                                 }
                                 penalty.CancelPenalties = lstPenalties.ToArray();
@@ -1655,9 +1655,9 @@ namespace HotelSources
                             else
                             {
                                 CommonCancelPolicy commonCancelPolicy = new CommonCancelPolicy();
-                                commonCancelPolicy.Amount = Convert.ToDecimal("100");
-                                commonCancelPolicy.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                                commonCancelPolicy.Start = Convert.ToDateTime(DateTime.Now);
+                                commonCancelPolicy.Amount = 100;
+                                commonCancelPolicy.End = _searchRequest.Request.StayDateRange.Start;
+                                commonCancelPolicy.Start = DateTime.Now;
                                 commonCancelPolicy.Room = "0";
                                 cancelpolicylist.Add(commonCancelPolicy);
                                 CancelPolicy.getDefaultCancelPolicy(ref penalty, BookingRQ.StayDateRange.End);
@@ -1681,15 +1681,15 @@ namespace HotelSources
                                     amountPer.Amount = 0;
                                     amountPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                                     penalt.AmountPercent = amountPer;
-                                    penalt.Start = Convert.ToDateTime(DateTime.Now.Date).Date;
-                                    penalt.End = Convert.ToDateTime(CancellationDeadLine[0].Date).Date.AddDays(-1);
+                                    penalt.Start = DateTime.Now.Date;
+                                    penalt.End = CancellationDeadLine[0].Date.AddDays(-1);
                                     policylist.Add(penalt);
                                 }
                             }
                             DateList = DateList.Distinct().ToList();
                             for (int i = 0; i < DateList.Count(); i++)
                             {
-                                List<CommonCancelPolicy> pollist = cancelpolicylist.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
+                                List<CommonCancelPolicy> pollist = cancelpolicylist.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
                                 if (BookingRQ.Rooms.Length == pollist.Count())
                                 {
                                     CancelPenaltyType penalt = new CancelPenaltyType();
@@ -1697,8 +1697,8 @@ namespace HotelSources
                                     amountPer.Amount = pollist.Sum(o => o.Amount);
                                     amountPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                                     penalt.AmountPercent = amountPer;
-                                    penalt.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                                    penalt.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                                    penalt.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                                    penalt.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                                     policylist.Add(penalt);
                                 }
                             }
@@ -1712,8 +1712,8 @@ namespace HotelSources
                                     amountPer.Amount = policylist[0].AmountPercent.Amount;
                                     amountPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                                     penalt.AmountPercent = amountPer;
-                                    penalt.Start = Convert.ToDateTime(DateTime.Now.Date).Date;
-                                    penalt.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                                    penalt.Start = DateTime.Now.Date;
+                                    penalt.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                                     policylist.Clear();
                                     policylist.Add(penalt);
                                 }
@@ -1864,7 +1864,7 @@ namespace HotelSources
             string signature = string.Empty;
             using (var sha256 = SHA256.Create())
             {
-                long utc = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds / 1000;
+                long utc = (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalMilliseconds / 1000;
                 var hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(_userName + _password + utc));
                 signature = BitConverter.ToString(hash).Replace("-", "");
             }
