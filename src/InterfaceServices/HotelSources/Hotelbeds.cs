@@ -241,7 +241,6 @@ namespace HotelSources
             if (pSearchRequest.HotelRef != null && !String.IsNullOrEmpty(pSearchRequest.HotelRef.HotelId) && String.IsNullOrEmpty(pSearchRequest.HotelCity.HotelBedsHC))
                 return string.Empty;
             System.Text.StringBuilder requestBuilder = new System.Text.StringBuilder();
-            string hotelid = string.Empty;
             XmlDocument xmlDoc = new XmlDocument();
             if (!string.IsNullOrEmpty(pSearchRequest.HotelCity.HotelBedsHC))
             {
@@ -253,14 +252,11 @@ namespace HotelSources
                         hotelidBuilder.Append("<hotel code='" + pSearchRequest.HotelCity.HotelBedsHC.Split(',')[ar] + "'/>");
                 }
                 hotelidBuilder.Append("</hotels></hotelsRS>");
-                hotelid = hotelidBuilder.ToString();
-                xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(hotelid);
+                xmlDoc.LoadXml(hotelidBuilder.ToString());
             }
             requestBuilder.Append("<availabilityRQ xmlns='http://www.hotelbeds.com/schemas/messages' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' >");
             requestBuilder.Append("<stay checkIn='" + pSearchRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "' checkOut='" + pSearchRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "' />");
             requestBuilder.Append("<occupancies>");
-            int index = 1;
             List<GuestCountType> totalAdults = new List<GuestCountType>();
             foreach (RoomStayCandidatesType room in pSearchRequest.Rooms)
             {
@@ -287,7 +283,6 @@ namespace HotelSources
                         indx++;
                     }
                 }
-                index++;
             }
             foreach (GuestCountType totalAdult in totalAdults)
             {
@@ -389,10 +384,7 @@ namespace HotelSources
                 XmlNode Hotels = Hotel_doc.SelectSingleNode("//availabilityRS/hotels");
                 if (Hotels != null)
                 {
-                    List<string> priceRange = new List<string>();
-
                     SupplierCount += Hotel_doc.GetElementsByTagName("hotel").Count;
-                    XmlNodeList tha = Hotel_doc.SelectNodes("//availabilityRS/hotels/hotel");
                     foreach (XmlNode hotel in Hotel_doc.SelectNodes("//availabilityRS/hotels/hotel"))
                     {
                         #region Hotel Generation
@@ -427,18 +419,12 @@ namespace HotelSources
                         attrNode = hotel.Attributes["longitude"];
                         if (attrNode != null && String.IsNullOrEmpty(htlstay.BasicPropertyInfo.Longitude))
                             htlstay.BasicPropertyInfo.Longitude = attrNode.InnerText;
-                        decimal totalPrice = 0;
                         decimal toalOfferPrice = 0;
 
-                        XmlNodeList Rooms_listBasis = hotel.SelectNodes("rooms/room");
                         decimal totalPriceRm = 0;
                         decimal toalOfferPriceRm = 0;
                         string mealIndex = string.Empty;
-                        string mealAmen = string.Empty, boardBasis = string.Empty, mealIndex_roomwise = string.Empty, roomType_roomwise = string.Empty;
-                        string totalOfferPrices = string.Empty;
-                        DateTime[] TodayNotCons = new DateTime[_searchRequest.Request.Rooms.Count()];
-                        List<string> priceDetail = new List<string>();
-                        List<string> priceDetailSort = new List<string>();
+                        string boardBasis = string.Empty;
                         SerializeDeserialize<Hotel> serialize = new SerializeDeserialize<Hotel>();
                         Hotel hotelData = serialize.DeserializeData(hotel.OuterXml);
 
@@ -565,7 +551,6 @@ namespace HotelSources
                         {
                             RoomsType roomtype = new RoomsType();
                             decimal totalOfferPricePerR = 0;
-                            string numberserviced = String.Empty;
                             int rooms = 0;
                             List<CommonCancelPolicy> cancelpolicylist = new List<CommonCancelPolicy>();
 
@@ -603,7 +588,6 @@ namespace HotelSources
                                             penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FlatValue;
                                             if (countCanelation == 0)
                                             {
-                                                numberserviced = numberserviced + "Room" + rooms + " " + Convert.ToDateTime(policy.From).ToString("dd/MM/yyyy") + " Amount " + policy.Amount + "<br/>";
                                                 rooms++;
                                                 totalOfferPricePerR += Math.Round(Convert.ToDecimal(policy.Amount.Replace(",", ".")) * ConversionRate, 2);
                                                 
@@ -694,17 +678,12 @@ namespace HotelSources
                 {
                     hcode = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
                 }
-                string mealAmenity = String.Empty, boardBasis = String.Empty, mealBasis = String.Empty;
-                string totalOfferPrices = String.Empty;
                 HotelRoomRS hotelRoomsDetails = new HotelRoomRS();
                 List<RoomsType> listRoomType = new List<RoomsType>();
-                List<RoomsType> listRoomTypeSorted = null;
-                List<RoomsType> listRoomTypeFiltered = new List<RoomsType>();
                 BasicAmenity RoomAmenities = new BasicAmenity();
                 String OtherAmenities = string.Empty;
                 XmlDocument HotelRoomDetails_doc = new XmlDocument();
                 HotelRoomDetails_doc.LoadXml(pPriceRS.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "").Replace("xmlns=\"http://www.hotelbeds.com/schemas/messages\"", "").Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "").Replace("schemaLocation=\"http://www.hotelbeds.com/schemas/messages\"", ""));
-                Image hoteImage = new Image();
                 hotelRoomsDetails.EchoToken = _searchRequest.EchoToken;
                 hotelRoomsDetails.TransactionIdentifier = traceid;
                 hotelRoomsDetails.TimeStamp = DateTime.Now;
@@ -835,8 +814,6 @@ namespace HotelSources
                 HotelRoomRS hotelRoomsDetails = new HotelRoomRS();
                 List<RoomsType> listRoomType = new List<RoomsType>();
                 String OtherAmenities = string.Empty;
-                List<RoomsType> listRoomTypeSorted = null;
-                List<RoomsType> listRoomTypeFiltered = new List<RoomsType>();
                 BasicAmenity RoomAmenities = new BasicAmenity();
                 if (hotelId.Split('|').Count() > 2)
                 {
@@ -1011,7 +988,6 @@ namespace HotelSources
                 {
                     RoomsType roomtype = new RoomsType();
                     decimal totalOfferPricePerR = 0;
-                    string numberserviced = String.Empty;
                     int rooms = 0;
                     List<CommonCancelPolicy> cancelpolicylist = new List<CommonCancelPolicy>();
                     foreach (var val in listrates)
@@ -1064,7 +1040,6 @@ namespace HotelSources
                                 penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FlatValue;
                                 if (countCanelation == 0)
                                 {
-                                    numberserviced = numberserviced + "Room" + rooms + " " + Convert.ToDateTime(policy.From).ToString("dd/MM/yyyy") + " Amount " + policy.Amount + " ";
                                     totalOfferPricePerR += Math.Round(Convert.ToDecimal(policy.Amount.Replace(",", ".")) * ConversionRate, 2);
                                     penalty.AmountPercent.Amount = totalOfferPricePerR;
                                     countCanelation++;
@@ -1107,7 +1082,6 @@ namespace HotelSources
                     roomtype.OtherFacilities = OtherAmenities;
                     List<CommonCancelPolicy> totalNonrefundablePolicy = cancelpolicylist.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
                     List<CancelPenaltyType> policylist = new List<CancelPenaltyType>();
-                    List<CommonCancelPolicy> commonPolicy = new List<CommonCancelPolicy>();
                     List<string> DateList = new List<string>();
                     for (int i = 0; i < cancelpolicylist.Count(); i++)
                     {
@@ -1148,7 +1122,6 @@ namespace HotelSources
                     }
 
                     policylist = policylist.Distinct().OrderBy(o => o.Start).ToList();
-                    numberserviced = string.Empty;
                     for (int i = 0; i < policylist.Count(); i++)
                     {
                         if (totalNonrefundablePolicy.Count > 0 && policylist.Count() == 1)
@@ -1163,7 +1136,6 @@ namespace HotelSources
                             policylist.Clear();
                             policylist.Add(penalty);
                         }
-                        numberserviced = numberserviced + " " + policylist[i].Start.Date.ToString("dd/MM/yyyy") + " - " + policylist[i].End.Date.ToString("dd/MM/yyyy") + " - " + policylist[i].AmountPercent.Amount + " ";
                     }
                     DateTime policyFrom = default(DateTime);
                     if (totalNonrefundablePolicy.Count() > 0)
@@ -1368,7 +1340,6 @@ namespace HotelSources
                 var preBook = new CheckRatesRS();
                 preBook.TraceId = traceid;
                 preBook.Status = "Fail";
-                string cancelBuilder = string.Empty, numberserviced = string.Empty;
                 int roomnumber = 0;
                 List<CommonCancelPolicy> cancelpolicylist = new List<CommonCancelPolicy>();
                 RoomsType rm = new RoomsType();
@@ -1413,7 +1384,6 @@ namespace HotelSources
                                                 penalties.AmountPercent.BasisType = AmountPercentTypeBasisType.FlatValue;
                                                 if (countCanelation == 0)
                                                 {
-                                                    numberserviced = numberserviced + "Room" + roomnumber + " " + Convert.ToDateTime(policy.From).ToString("dd/MM/yyyy") + " Amount " + policy.Amount + " ";
                                                     totalOfferPricePerR += Math.Round(Convert.ToDecimal(policy.Amount.Replace(",", ".")) * ConversionRate, 2);
                                                     penalties.AmountPercent.Amount = totalOfferPricePerR;
                                                     countCanelation++;
@@ -1664,7 +1634,6 @@ namespace HotelSources
                             }
                             List<CommonCancelPolicy> totalNonrefundablePolicy = cancelpolicylist.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
                             List<CancelPenaltyType> policylist = new List<CancelPenaltyType>();
-                            List<CommonCancelPolicy> commonPolicy = new List<CommonCancelPolicy>();
                             List<string> DateList = new List<string>();
                             for (int i = 0; i < cancelpolicylist.Count(); i++)
                             {
@@ -1949,8 +1918,7 @@ namespace HotelSources
         /// <returns>Encoded total, currency and cancellation date</returns>
         private string GetInfo(string total, string currency, XmlNodeList Cancelpolicy)
         {
-            string PolicyIdx = string.Empty;
-            PolicyIdx = total + "|" + currency;
+            string PolicyIdx = total + "|" + currency;
             if (Cancelpolicy != null && Cancelpolicy.Count > 0)
                 PolicyIdx += "|" + Convert.ToDateTime(Cancelpolicy[0].Attributes["from"].InnerText.Substring(0, 4) + "-" + Cancelpolicy[0].Attributes["from"].InnerText.Substring(5, 2) + "-" + Cancelpolicy[0].Attributes["from"].InnerText.Substring(8, 2)).ToString("yyyy-MM-dd");
             else
@@ -1960,8 +1928,7 @@ namespace HotelSources
 
         private string GetInfo(string total, string currency, CancellationPolicies Cancelpolicy)
         {
-            string PolicyIdx = string.Empty;
-            PolicyIdx = total + "|" + currency;
+            string PolicyIdx = total + "|" + currency;
             if (Cancelpolicy.CancellationPolicy != null)
                 PolicyIdx += "|" + Convert.ToDateTime(Cancelpolicy.CancellationPolicy[0].From.Substring(0, 4) + "-" + Cancelpolicy.CancellationPolicy[0].From.Substring(5, 2) + "-" + Cancelpolicy.CancellationPolicy[0].From.Substring(8, 2)).ToString("yyyy-MM-dd");
             else
@@ -1971,8 +1938,7 @@ namespace HotelSources
 
         private string EncryptInfo(string total, string currency, DateTime dateTime)
         {
-            string PolicyIdx = string.Empty;
-            PolicyIdx = total + "|" + currency + "|"+ dateTime.ToString("yyyy-MM-dd");
+            string PolicyIdx = total + "|" + currency + "|"+ dateTime.ToString("yyyy-MM-dd");
             return EncryptDecryptData.Encode(PolicyIdx);
         }
 
