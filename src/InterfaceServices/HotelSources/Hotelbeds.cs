@@ -257,7 +257,7 @@ namespace HotelSources
             requestBuilder.Append("<availabilityRQ xmlns='http://www.hotelbeds.com/schemas/messages' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' >");
             requestBuilder.Append("<stay checkIn='" + pSearchRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "' checkOut='" + pSearchRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "' />");
             requestBuilder.Append("<occupancies>");
-            List<GuestCountType> totalAdults = new List<GuestCountType>();
+            List<GuestCountType> occupancyGroups = new List<GuestCountType>();
             foreach (RoomStayCandidatesType room in pSearchRequest.Rooms)
             {
                 GuestCountType totalguest = new GuestCountType();
@@ -268,32 +268,32 @@ namespace HotelSources
                     totalguest.Age = guestChild.Age;
                 }
                 totalguest.Rooms = 1;
-                if (!totalAdults.Exists(r => r.Count == totalguest.Count && r.Age == totalguest.Age))
-                    totalAdults.Add(totalguest);
+                if (!occupancyGroups.Exists(r => r.Count == totalguest.Count && r.Age == totalguest.Age))
+                    occupancyGroups.Add(totalguest);
                 else
                 {
                     int indx = 0;
 
-                    foreach (GuestCountType guest in totalAdults)
+                    foreach (GuestCountType guest in occupancyGroups)
                     {
                         if (guest.Count == totalguest.Count && guest.Age == totalguest.Age)
                         {
-                            totalAdults[indx].Rooms = totalAdults[indx].Rooms + 1;
+                            occupancyGroups[indx].Rooms = occupancyGroups[indx].Rooms + 1;
                         }
                         indx++;
                     }
                 }
             }
-            foreach (GuestCountType totalAdult in totalAdults)
+            foreach (GuestCountType occupancyGroup in occupancyGroups)
             {
-                requestBuilder.Append("<occupancy rooms='" + totalAdult.Rooms.ToString() + "' adults='" + totalAdult.Count + "'  children='" + (!string.IsNullOrEmpty(totalAdult.Age) ? totalAdult.Age.Split(',').Length.ToString() : "") + "'>");
-                if (!string.IsNullOrEmpty(totalAdult.Age))
+                requestBuilder.Append("<occupancy rooms='" + occupancyGroup.Rooms.ToString() + "' adults='" + occupancyGroup.Count + "'  children='" + (!string.IsNullOrEmpty(occupancyGroup.Age) ? occupancyGroup.Age.Split(',').Length.ToString() : "") + "'>");
+                if (!string.IsNullOrEmpty(occupancyGroup.Age))
                 {
                     requestBuilder.Append("\t<paxes>");
 
-                    for (Int32 i = 0; i <= totalAdult.Age.Split(',').Length - 1; i++)
+                    for (Int32 i = 0; i <= occupancyGroup.Age.Split(',').Length - 1; i++)
                     {
-                        requestBuilder.Append("<pax type='CH' age='" + totalAdult.Age.Split(',')[i] + "'/>");
+                        requestBuilder.Append("<pax type='CH' age='" + occupancyGroup.Age.Split(',')[i] + "'/>");
                     }
 
                     requestBuilder.Append("</paxes>");
@@ -470,8 +470,8 @@ namespace HotelSources
                         List<List<Rate>> SeparateRoomList = new List<List<Rate>>();
                         foreach (RoomStayCandidatesType RoomStay in Rooms)
                         {
-                            IEnumerable<Rate> MealFilter = listrate.OrderBy(o => Convert.ToDecimal((o.SellingRate != null ? (Convert.ToDecimal(o.SellingRate) > Convert.ToDecimal(o.Net) ? o.SellingRate : o.Net) : o.Net))).ToList().Where(y => Convert.ToInt32(y.Adults) == Convert.ToInt32(RoomStay.GuestCounts[0].Count) && Convert.ToInt32(y.Children) == Convert.ToInt32((RoomStay.GuestCounts.Length == 2) ? RoomStay.GuestCounts[1].Count : "0"));
-                            SeparateRoomList.Add(MealFilter.ToList());
+                            IEnumerable<Rate> RoomStayRates = listrate.OrderBy(o => Convert.ToDecimal((o.SellingRate != null ? (Convert.ToDecimal(o.SellingRate) > Convert.ToDecimal(o.Net) ? o.SellingRate : o.Net) : o.Net))).ToList().Where(y => Convert.ToInt32(y.Adults) == Convert.ToInt32(RoomStay.GuestCounts[0].Count) && Convert.ToInt32(y.Children) == Convert.ToInt32((RoomStay.GuestCounts.Length == 2) ? RoomStay.GuestCounts[1].Count : "0"));
+                            SeparateRoomList.Add(RoomStayRates.ToList());
                         }
 
                         if (Rooms.Length == 1)
@@ -673,10 +673,10 @@ namespace HotelSources
             {
                 #region Declaration
                 string[] hotelData = hotelId.Split('|');
-                string hcode = string.Empty;
+                string meal = string.Empty;
                 if (hotelId.Split('|').Count() > 2)
                 {
-                    hcode = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
+                    meal = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
                 }
                 HotelRoomRS hotelRoomsDetails = new HotelRoomRS();
                 List<RoomsType> listRoomType = new List<RoomsType>();
@@ -730,7 +730,7 @@ namespace HotelSources
 
                             RoomStayCandidatesType[] Rooms = pSearchRequest.Rooms;
                             listRoomType = new List<RoomsType>();
-                            GetRoomTypes(hotel, ref listRoomType, ref RoomAmenities, ref OtherAmenities, Rooms,hcode,hotelRoomsDetails.SourceId);
+                            GetRoomTypes(hotel, ref listRoomType, ref RoomAmenities, ref OtherAmenities, Rooms,meal,hotelRoomsDetails.SourceId);
                             listRoomType = listRoomType.GroupBy(o => new { o.TotalPrice, o.RoomType }).Select(p => p.FirstOrDefault()).Distinct().ToList();
                             hotelRoomsDetails.RoomTypes = listRoomType.ToArray();
                             priceDetails = Common.Serialize<HotelRoomRS>(hotelRoomsDetails);
@@ -760,7 +760,7 @@ namespace HotelSources
         private void GetTotalRooms(XmlNode hotel, ref List<RoomsType> listRoomType, ref BasicAmenity RoomAmenities, ref String OtherAmenities, RoomStayCandidatesType[] Rooms)
         {
             List<string> listroom = new List<string>();
-            List<string> listroome = new List<string>();
+            List<string> listBoardBasis = new List<string>();
             RoomsType rt = new RoomsType();
             var rooms = hotel.SelectNodes("rooms/room");
             foreach (XmlNode room in rooms)
@@ -772,15 +772,15 @@ namespace HotelSources
                     for (int i = 0; i <= ((_searchRequest.Request.Rooms.Count() > 1) ? (rooms.Count - 1) : 0); i++)
                     {
                         #region Room combination for 4 rooms
-                        for (int ch = 0; ch <= CommonMethod(Rooms, rooms, i, 1); ch++)
+                        for (int ch = 0; ch <= GetLastRateIndex(Rooms, rooms, i, 1); ch++)
                         {
-                            for (int ij = 0; ij <= CommonMethod(Rooms, rooms, i, 2); ij++)
+                            for (int ij = 0; ij <= GetLastRateIndex(Rooms, rooms, i, 2); ij++)
                             {
-                                for (int jk = 0; jk <= CommonMethod(Rooms, rooms, i, 3); jk++)
+                                for (int jk = 0; jk <= GetLastRateIndex(Rooms, rooms, i, 3); jk++)
                                 {
                                     rt = new RoomsType();
                                     listroom = new List<string>();
-                                    listroome = new List<string>();
+                                    listBoardBasis = new List<string>();
                                     if (_searchRequest.Request.Rooms.Count() > 1)
                                     {
                                         if (rooms.Item(i).SelectNodes("rates/rate[@adults='" + Rooms[1].GuestCounts.Where(a => a.PaxCode == "10").FirstOrDefault().Count + "' and @children='" + (Rooms[1].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault() != null ? Rooms[1].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault().Count : "0") + "']") == null
@@ -810,14 +810,14 @@ namespace HotelSources
             {
                 #region Declaration
                 string[] hotelData = hotelId.Split('|');
-                string hcode = string.Empty;
+                string meal = string.Empty;
                 HotelRoomRS hotelRoomsDetails = new HotelRoomRS();
                 List<RoomsType> listRoomType = new List<RoomsType>();
                 String OtherAmenities = string.Empty;
                 BasicAmenity RoomAmenities = new BasicAmenity();
                 if (hotelId.Split('|').Count() > 2)
                 {
-                    hcode = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
+                    meal = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
                 }
                 XmlDocument HotelRoomDetails_doc = new XmlDocument();
                 HotelRoomDetails_doc.LoadXml(pPriceRS.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "").Replace("xmlns=\"http://www.hotelbeds.com/schemas/messages\"", "").Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "").Replace("schemaLocation=\"http://www.hotelbeds.com/schemas/messages\"", ""));
@@ -833,7 +833,7 @@ namespace HotelSources
                         {
                             listRoomType = new List<RoomsType>();
                             RoomStayCandidatesType[] Rooms = _searchRequest.Request.Rooms;
-                            GetRoomTypes(hotel, ref listRoomType, ref RoomAmenities, ref OtherAmenities, Rooms, hcode,hotelRoomsDetails.SourceId);
+                            GetRoomTypes(hotel, ref listRoomType, ref RoomAmenities, ref OtherAmenities, Rooms, meal,hotelRoomsDetails.SourceId);
                             listRoomType = listRoomType.GroupBy(o => new { o.TotalPrice, o.RoomType }).Select(p => p.FirstOrDefault()).Distinct().ToList();
                             hotelRoomsDetails.RoomTypes = listRoomType.ToArray();
                             priceDetails = Common.Serialize<HotelRoomRS>(hotelRoomsDetails);
@@ -863,7 +863,7 @@ namespace HotelSources
         private void GetRoomTypes(XmlNode hotel, ref List<RoomsType> listRoomType, ref BasicAmenity RoomAmenities, ref String OtherAmenities, RoomStayCandidatesType[] Rooms,string meal, int SourceId)
         {
             List<string> listroom = new List<string>();
-            List<string> listroome = new List<string>();
+            List<string> listBoardBasis = new List<string>();
             #region Filter In Hotel Beds
             SerializeDeserialize<Hotel> serialize = new SerializeDeserialize<Hotel>();
             Hotel hotelData = serialize.DeserializeData(hotel.OuterXml);
@@ -912,8 +912,8 @@ namespace HotelSources
                 List<List<Rate>> SeparateRoomList = new List<List<Rate>>();
                 foreach (RoomStayCandidatesType RoomStay in Rooms)
                 {
-                    IEnumerable<Rate> MealFilter = listrate.OrderBy(o => Convert.ToDecimal((o.SellingRate != null ? (Convert.ToDecimal(o.SellingRate) > Convert.ToDecimal(o.Net) ? o.SellingRate : o.Net) : o.Net))).ToList().Where(y => Convert.ToInt32(y.Adults) == Convert.ToInt32(RoomStay.GuestCounts[0].Count) && Convert.ToInt32(y.Children) == Convert.ToInt32((RoomStay.GuestCounts.Length == 2) ? RoomStay.GuestCounts[1].Count : "0"));
-                    SeparateRoomList.Add(MealFilter.ToList());
+                    IEnumerable<Rate> RoomStayRates = listrate.OrderBy(o => Convert.ToDecimal((o.SellingRate != null ? (Convert.ToDecimal(o.SellingRate) > Convert.ToDecimal(o.Net) ? o.SellingRate : o.Net) : o.Net))).ToList().Where(y => Convert.ToInt32(y.Adults) == Convert.ToInt32(RoomStay.GuestCounts[0].Count) && Convert.ToInt32(y.Children) == Convert.ToInt32((RoomStay.GuestCounts.Length == 2) ? RoomStay.GuestCounts[1].Count : "0"));
+                    SeparateRoomList.Add(RoomStayRates.ToList());
                 }
 
                 if (Rooms.Length == 1)
@@ -1072,11 +1072,11 @@ namespace HotelSources
                     if (_searchRequest.Request.Rooms.Count() >= 1)
                     {
                         listroom = roomtype.RoomType.Split('^').ToList();
-                        listroome = roomtype.BoardBasis.Split(',').ToList();
-                        if (listroome.All(x => x.Contains(roomtype.BoardBasis.Split(',')[0])))
+                        listBoardBasis = roomtype.BoardBasis.Split(',').ToList();
+                        if (listBoardBasis.All(x => x.Contains(roomtype.BoardBasis.Split(',')[0])))
                             roomtype.FilterMealType = MapHotelBoardBasis.GetMappedBoardBasis(roomtype.BoardBasis.Split(',')[0].ToUpper());
                         roomtype.RoomType = HotelRoomsInfo.GetHotelRoomInfo(listroom);
-                        roomtype.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(listroome);
+                        roomtype.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(listBoardBasis);
                     }
                     roomtype.RoomAmenities = RoomAmenities;
                     roomtype.OtherFacilities = OtherAmenities;
@@ -1574,19 +1574,19 @@ namespace HotelSources
                 if (!string.IsNullOrEmpty(BookingRS))
                     doc.LoadXml(BookingRS.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "").Replace("xmlns=\"http://www.hotelbeds.com/schemas/messages\"", "").Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "").Replace("schemaLocation=\"http://www.hotelbeds.com/schemas/messages\"", ""));
                 HotelBookRS bookingResponse = new HotelBookRS();
-                XmlNode tempNode = doc.SelectSingleNode("bookingRS/booking");
+                XmlNode bookingNode = doc.SelectSingleNode("bookingRS/booking");
                 bookingResponse.FileBookingId = BookingRQ.FileBookingId;
 
                 bookingResponse.Status = "Fail";
-                if (tempNode != null)
+                if (bookingNode != null)
                 {
                     try
                     {
                         ConversionRate = 1;
-                        if (BookingRQ.GeneralInfo.RequestedCurrency.ToUpper() != tempNode.Attributes["currency"].Value.ToUpper())
-                            ConversionRate = BookingRQ.CurrencyConversion.Where(x => x.FromCurrency == tempNode.Attributes["currency"].Value.ToUpper()).FirstOrDefault().CurrentConversionFactor;
-                        bookingResponse.SupplierRef = tempNode.Attributes["reference"].Value;
-                        if (tempNode.Attributes["status"].Value.ToUpper() == "CONFIRMED")
+                        if (BookingRQ.GeneralInfo.RequestedCurrency.ToUpper() != bookingNode.Attributes["currency"].Value.ToUpper())
+                            ConversionRate = BookingRQ.CurrencyConversion.Where(x => x.FromCurrency == bookingNode.Attributes["currency"].Value.ToUpper()).FirstOrDefault().CurrentConversionFactor;
+                        bookingResponse.SupplierRef = bookingNode.Attributes["reference"].Value;
+                        if (bookingNode.Attributes["status"].Value.ToUpper() == "CONFIRMED")
                         {
                             status = true;
                             bookingResponse.Status = "Success";
@@ -1596,7 +1596,7 @@ namespace HotelSources
                         try
                         {
                             CancelPenaltiesType penalty = new CancelPenaltiesType();
-                            var Cancelpolicy = tempNode.SelectNodes("hotel/rooms/room/rates/rate/cancellationPolicies/cancellationPolicy");
+                            var Cancelpolicy = bookingNode.SelectNodes("hotel/rooms/room/rates/rate/cancellationPolicies/cancellationPolicy");
 
                             #region CommonCancels
                             List<CommonCancelPolicy> cancelpolicylist = new List<CommonCancelPolicy>();
@@ -1705,7 +1705,7 @@ namespace HotelSources
                         }
                         try
                         {
-                            var roomDetails = tempNode.SelectNodes("hotel/rooms/room");
+                            var roomDetails = bookingNode.SelectNodes("hotel/rooms/room");
                             foreach (XmlNode roomTypeData in roomDetails)
                             {
                                 foreach (XmlNode info in roomTypeData.SelectNodes("rates/rate"))
@@ -1950,7 +1950,7 @@ namespace HotelSources
         /// <param name="rooms">index no of room</param>
         /// <param name="roomnumber">to group n rooms</param>
         /// <returns>Index of available room combinations</returns>
-        private int CommonMethod(RoomStayCandidatesType[] Rooms, XmlNodeList listconcepts, int rooms, int roomnumber)
+        private int GetLastRateIndex(RoomStayCandidatesType[] Rooms, XmlNodeList listconcepts, int rooms, int roomnumber)
         {
             if (Rooms.Count() > roomnumber)
                 return (listconcepts.Item(rooms).SelectNodes("rates/rate[@adults='" + Rooms[roomnumber].GuestCounts.Where(a => a.PaxCode == "10").FirstOrDefault().Count + "' and @children='" + (Rooms[roomnumber].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault() != null ? Rooms[roomnumber].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault().Count : "0") + "']").Count == 0 ? 1 : listconcepts.Item(rooms).SelectNodes("rates/rate[@adults='" + Rooms[roomnumber].GuestCounts.Where(a => a.PaxCode == "10").FirstOrDefault().Count + "' and @children='" + (Rooms[roomnumber].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault() != null ? Rooms[roomnumber].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault().Count : "0") + "']").Count) - 1;
